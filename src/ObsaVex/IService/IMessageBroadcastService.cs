@@ -1,0 +1,9 @@
+using ObsaVex.ViewModels;
+
+namespace ObsaVex.IService
+{
+    public interface IMessageBroadcastService
+    {
+        Task<ServiceResponse<ViewModel>> SendMessage<ViewModel>(MessageModel model);
+    }
+}
