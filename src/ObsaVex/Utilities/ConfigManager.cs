@@ -17,4 +17,27 @@ namespace ObsaVex.Utilities
         string EncryptionKey { get; }
 
     }
+
+    public class ConfigManager : IConfigManager
+    {
+        private readonly IConfiguration _configuration;
+
+        public ConfigManager(IConfiguration configuration)
+        {
+            _configuration = configuration;
+        }
+
+        public string SecretKey => _configuration[nameof(SecretKey)]!;
+        public int TokenExpiryDays => _configuration.GetValue<int>(nameof(TokenExpiryDays));
+        public string ScreenShotPaths => _configuration[nameof(ScreenShotPaths)]!;
+
+        public string AWSAccessKey => _configuration[nameof(AWSAccessKey)]!;
+        public string AWSSecretKey => _configuration[nameof(AWSSecretKey)]!;
+        public string AWSBucketName => _configuration[nameof(AWSBucketName)]!;
+        public string AWSRegion => _configuration[nameof(AWSRegion)]!;
+        public string Message => _configuration[nameof(Message)]!;
+        public int Duration => _configuration.GetValue<int>(nameof(Duration));
+
+        public string EncryptionKey => _configuration[nameof(EncryptionKey)]!;
+    }
 }
