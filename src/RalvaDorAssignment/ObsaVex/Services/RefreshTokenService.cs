@@ -57,6 +57,7 @@ namespace ObsaVex.Services
             addRefreshToken.Token=newRefreshToken.Token;
             addRefreshToken.Expires=DateTime.UtcNow.AddDays(_configuration.TokenExpiryDays);
             newRefreshToken.Id=id;
+            newRefreshToken.UserId=user.Id;
             await _refreshTokenCollection.InsertOneAsync(newRefreshToken);
             var userResponse = new UserTokenModel
             {

@@ -54,6 +54,9 @@ namespace ObsaVex.Services
         {
             AddUserModel model = _mapper.Map<AddUserModel>(updateduser);
             var userdetails = await _usersCollection.Find(x => x.Id==id).FirstOrDefaultAsync();
+            model.Id=id;
+            model.PasswordHash = userdetails?.PasswordHash;
+            model.PasswordSalt = userdetails?.PasswordSalt;
             if (updateduser.Password is not null)
             {
                 byte[] passwordHash, passwordSalt;
@@ -62,7 +65,7 @@ namespace ObsaVex.Services
                 model.PasswordSalt = passwordSalt;
             }
             model.Password = null;
-            Update<UserModel, AddUser>(id, model, x => x.Id==id);
+            await Update<UserModel, AddUser>(id, model, x => x.Id==id);
         }
         public async Task RemoveAsync(long id) =>
         await _usersCollection.DeleteOneAsync(x => x.Id==id);
