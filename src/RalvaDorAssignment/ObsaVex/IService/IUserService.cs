@@ -11,6 +11,6 @@ namespace ObsaVex.IService
         Task<UserModel> GetAsync(long id);
         Task RemoveAsync(long id);
         Task<UserTokenModel> SignInUser(string email, string password);
-        Task UpdateAsync(long id, AddUser updatedBook);
+        Task UpdateAsync(long id, AddUser updatedUser);
     }
 }

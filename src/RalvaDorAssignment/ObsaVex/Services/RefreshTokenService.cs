@@ -80,8 +80,8 @@ namespace ObsaVex.Services
                 var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(64));
 
                 // ensure token is unique by checking against db
-                var tokenIsUnique = _refreshTokenCollection.Find(rt => rt.Token==token).Any();
-                if (tokenIsUnique)
+                var tokenExists = _refreshTokenCollection.Find(rt => rt.Token==token).Any();
+                if (tokenExists)
                     return getUniqueToken();
 
                 return token;

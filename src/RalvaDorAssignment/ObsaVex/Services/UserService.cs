@@ -50,14 +50,14 @@ namespace ObsaVex.Services
             var method = _mapper.Map<UserModel>(user);
             return method;
         }
-        public async Task UpdateAsync(long id, AddUser updateduser)
+        public async Task UpdateAsync(long id, AddUser updatedUser)
         {
-            AddUserModel model = _mapper.Map<AddUserModel>(updateduser);
+            AddUserModel model = _mapper.Map<AddUserModel>(updatedUser);
             var userdetails = await _usersCollection.Find(x => x.Id==id).FirstOrDefaultAsync();
             model.Id=id;
             model.PasswordHash = userdetails?.PasswordHash;
             model.PasswordSalt = userdetails?.PasswordSalt;
-            if (updateduser.Password is not null)
+            if (updatedUser.Password is not null)
             {
                 byte[] passwordHash, passwordSalt;
                 HashUtility.CreatePasswordHash(model.Password, out passwordHash, out passwordSalt);
