@@ -51,11 +51,6 @@ namespace ObsaVex.Services
 
             var lastRefreshToken = _refreshTokenCollection.Find(_ => true).Limit(1).SortByDescending(i => i.Id).FirstOrDefaultAsync();
             long id = lastRefreshToken.Result==null? 1 : lastRefreshToken.Result.Id+1;
-            AddRefreshToken addRefreshToken = new AddRefreshToken();
-            addRefreshToken.Id=id;
-            addRefreshToken.UserId=user.Id;
-            addRefreshToken.Token=newRefreshToken.Token;
-            addRefreshToken.Expires=DateTime.UtcNow.AddDays(_configuration.TokenExpiryDays);
             newRefreshToken.Id=id;
             newRefreshToken.UserId=user.Id;
             await _refreshTokenCollection.InsertOneAsync(newRefreshToken);

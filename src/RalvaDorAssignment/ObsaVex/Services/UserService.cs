@@ -47,8 +47,7 @@ namespace ObsaVex.Services
         public async Task<UserModel?> GetAsync(long id)
         {
             var user = await _usersCollection.Find(x => x.Id==id).FirstOrDefaultAsync();
-            var method = _mapper.Map<UserModel>(user);
-            return method;
+            return _mapper.Map<UserModel>(user);
         }
         public async Task UpdateAsync(long id, AddUser updatedUser)
         {
